@@ -1,0 +1,35 @@
+using Eonevpn.Core.Security;
+using ELSAZO.App.Views;
+using System;
+using System.Windows.Controls;
+
+namespace ELSAZO.App.Navigation
+{
+    public static class PageFactory
+    {
+        public static UserControl CreateServiceEntry()
+        {
+            var savedSetting = SecureSettings.Load();
+
+            var id = App.State.CurrentUserId;
+
+            if (savedSetting.MemberType == "sub")
+            {
+                return new ServiceDetailView(id);
+            }
+            else
+            {
+                return new ServiceView();
+            }
+
+        }
+
+        public static UserControl ResetPage(UserControl page)
+        {
+            if (page == null)
+                return null;
+
+            return (UserControl)Activator.CreateInstance(page.GetType());
+        }
+    }
+}
