@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Telsavex.Core.Security;
-using Telsavex.Core.Services;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.Security;
+using Eonevpn.Core.Services;
+using Eonevpn.Core.Utils;
 using ELSAZO.App.Constants;
 using ELSAZO.App.Services.Interface;
 using ELSAZO.App.Views;

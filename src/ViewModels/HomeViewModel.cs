@@ -1,8 +1,8 @@
-using Telsavex.Core.API;
-using Telsavex.Core.API.ApiModels;
+using Eonevpn.Core.API;
+using Eonevpn.Core.API.ApiModels;
 using ELSAZO.App.Utils;
-using Telsavex.Core.Services;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.Services;
+using Eonevpn.Core.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

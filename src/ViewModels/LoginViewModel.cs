@@ -1,8 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Telsavex.Core.API;
-using Telsavex.Core.Security;
-using Telsavex.Core.UiActions;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.API;
+using Eonevpn.Core.Security;
+using Eonevpn.Core.UiActions;
+using Eonevpn.Core.Utils;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

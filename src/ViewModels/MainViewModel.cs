@@ -1,11 +1,11 @@
-using Telsavex.Core.API;
-using Telsavex.Core.API.ApiModels;
-using Telsavex.Core.Constants;
-using Telsavex.Core.Models;
-using Telsavex.Core.Security;
-using Telsavex.Core.Services;
-using Telsavex.Core.UiActions;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.API;
+using Eonevpn.Core.API.ApiModels;
+using Eonevpn.Core.Constants;
+using Eonevpn.Core.Models;
+using Eonevpn.Core.Security;
+using Eonevpn.Core.Services;
+using Eonevpn.Core.UiActions;
+using Eonevpn.Core.Utils;
 using ELSAZO.App.Services.Interface;
 using ELSAZO.App.Views;
 using ELSAZO.App.Views.MessageBox;
@@ -237,7 +237,7 @@ namespace ELSAZO.App.ViewModels
                                             // Codetype parsing, default value Static
                                             if (!Enum.TryParse(service.SrvType, true, out srvType))
                                             {
-                                                srvType = SrvTypeCode.Static;
+                                                srvType = SrvTypeCode.StaticIp;
                                             }
 
                                             // connect request

@@ -1,6 +1,6 @@
-using Telsavex.Core.API;
-using Telsavex.Core.API.ApiModels;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.API;
+using Eonevpn.Core.API.ApiModels;
+using Eonevpn.Core.Utils;
 using ELSAZO.App.Navigation;
 using ELSAZO.App.Views;
 using System;

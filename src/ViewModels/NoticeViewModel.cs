@@ -1,9 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Telsavex.Core.API;
-using Telsavex.Core.API.ApiModels;
-using Telsavex.Core.Services;
-using Telsavex.Core.UiActions;
-using Telsavex.Core.Utils;
+using Eonevpn.Core.API;
+using Eonevpn.Core.API.ApiModels;
+using Eonevpn.Core.Services;
+using Eonevpn.Core.UiActions;
+using Eonevpn.Core.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

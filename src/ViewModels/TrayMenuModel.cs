@@ -1,8 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Telsavex.Core.Security;
-using Telsavex.Core.Services;
-using Telsavex.Core.Utils;
-using ELSAZO.App.Authentication;
+using Eonevpn.Core.Security;
+using Eonevpn.Core.Services;
+using Eonevpn.Core.Utils;
 using ELSAZO.App.Services;
 using ELSAZO.App.ViewModels;
 using ELSAZO.App.Views;
@@ -157,7 +156,7 @@ namespace ELSAZO.App.ViewModels
             {
                 (Application.Current as App).TrayMenu.Hide();
             });
-            System.Diagnostics.Process.Start(SecureSettings.Options.HomeURL ?? "");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(SecureSettings.Options.HomeURL ?? "") { UseShellExecute = true });
         }
 
         #endregion

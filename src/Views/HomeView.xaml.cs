@@ -110,7 +110,7 @@ namespace ELSAZO.App.Views
             // opens the value through the shell.
             var url = SecureSettings.Options.HomeURL ?? "";
 
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
     }
 }

@@ -6,8 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ELSAZO.App.ViewModels;
-using Telsavex.Core.Security;
-using Telsavex.Core.UiActions;
+using Eonevpn.Core.Security;
+using Eonevpn.Core.UiActions;
 
 namespace ELSAZO.App.Views
 {

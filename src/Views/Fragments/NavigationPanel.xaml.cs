@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using ELSAZO.App.Constants;
 using ELSAZO.App.Services;
 using ELSAZO.App.Services.Interface;
-using ELSAZO.App.ViewModels.Setting;
+using ELSAZO.App.ViewModels;
 using Eonevpn.Core.Security;
 using Eonevpn.Core.Services;
 using Eonevpn.Core.Utils;
@@ -62,7 +62,7 @@ namespace ELSAZO.App.Views.Fragments
             var url = SecureSettings.Options.HomeURL ?? "";
             if (Uri.TryCreate(url, UriKind.Absolute, out var uri) &&
                 (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
-                System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
         }
         private async void Logout_Click(object sender, RoutedEventArgs e)
         {

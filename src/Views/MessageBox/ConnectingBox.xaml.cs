@@ -1,6 +1,6 @@
-using Telsavex.Core.API.ApiModels;
-using Telsavex.Core.API;
-using Telsavex.Core.Constants;
+using Eonevpn.Core.API.ApiModels;
+using Eonevpn.Core.API;
+using Eonevpn.Core.Constants;
 using ELSAZO.App.Services;
 using ELSAZO.App.Services.Interface;
 using ELSAZO.App.Views.MessageBox;
@@ -41,7 +41,7 @@ namespace ELSAZO.App.Views.MessageBox
         {
             await Task.Run(async () =>
             {
-                return await Telsavex.Core.Services.VpnConnection.Instance.DisconnectAsync();
+                return await Eonevpn.Core.Services.VpnConnection.Instance.DisconnectAsync();
             });
         }
     
