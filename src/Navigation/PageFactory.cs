@@ -29,7 +29,13 @@ namespace ELSAZO.App.Navigation
             if (page == null)
                 return null;
 
-            return (UserControl)Activator.CreateInstance(page.GetType());
+            // 상세 페이지는 같은 서비스/공지로 다시 만듭니다.
+            return page switch
+            {
+                ServiceDetailView s => new ServiceDetailView(s.SubId),
+                NoticeDetailView n => new NoticeDetailView(n.NoticeId),
+                _ => (UserControl)Activator.CreateInstance(page.GetType())
+            };
         }
     }
 }

@@ -84,6 +84,7 @@ namespace ELSAZO.App.ViewModels
             if (Application.Current.MainWindow is MainWindow window)
             {
                 await window.NavigateToPage(new SettingView(),false);
+                ShowMainWindow();
             }
         }
 

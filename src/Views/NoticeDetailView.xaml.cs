@@ -19,8 +19,11 @@ namespace ELSAZO.App.Views
     {
         private NoticeDetailViewModel? _vm;
 
+        public int NoticeId { get; }
+
         public NoticeDetailView(int noticeId)
         {
+            NoticeId = noticeId;
             InitializeComponent();
 
             _vm = new NoticeDetailViewModel(noticeId);

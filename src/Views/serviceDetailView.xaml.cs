@@ -20,8 +20,11 @@ namespace ELSAZO.App.Views
     {
         private ServiceDetailViewModel? _vm;
 
+        public string SubId { get; }
+
         public ServiceDetailView(string subId)
         {
+            SubId = subId;
             try
             {
                 InitializeComponent();
