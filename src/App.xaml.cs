@@ -66,7 +66,10 @@ namespace ELSAZO.App
         protected override async void OnStartup(StartupEventArgs e)
         {
             // 인스턴스 확인
-            _mutex = new Mutex(true, "ELSAZO", out bool createdNew);
+            bool createdNew;
+            // 관리자 권한으로 실행 중인 인스턴스의 뮤텍스는 열 수 없으므로 이미 실행된 경우로 처리
+            try { _mutex = new Mutex(true, "ELSAZO", out createdNew); }
+            catch (UnauthorizedAccessException) { createdNew = false; }
 
             //arg가 있으면 실행파일 폴더의 Key 폴더에 arg를 txt파일로 별도 저장
             if (e != null && e.Args != null && e.Args.Length > 0)

@@ -143,7 +143,7 @@ namespace ELSAZO.App.ViewModels
                 var content = mainWindow.ContentArea.Content;
 
                 // 서비스 상세 페이지
-                if (content is ServiceDetailView detailView && detailView.DataContext is ServiceDetailViewModel vm && vm.Service.SubId.Equals(VpnConnection.Instance.Session.SubId))
+                if (content is ServiceDetailView detailView && detailView.DataContext is ServiceDetailViewModel vm && vm.Service?.SubId.Equals(VpnConnection.Instance?.Session?.SubId) == true)
                 {
                     vm.DisconnectCommand.Execute(null);
                 }
@@ -245,12 +245,14 @@ namespace ELSAZO.App.ViewModels
                                         }
                                     }
 
-                                });
+                                }).ContinueWith(t => LogManager.Instance.Log($"OnReceiveCommand Error: {t.Exception?.GetBaseException().Message}"),
+                                    TaskContinuationOptions.OnlyOnFaulted);
                             }
                         }
                         break;
                     case "disconnect":
-                        Task.Run(async () => await VpnConnection.Instance?.DisconnectAsync());
+                        if (VpnConnection.Instance != null)
+                            Task.Run(async () => await VpnConnection.Instance.DisconnectAsync());
                         break;
                 }
             }

@@ -106,9 +106,7 @@ namespace ELSAZO.App.ViewModels
 
             IsMoreLoading = true;
 
-            CurrentPage++;
-
-            await LoadNoticesApi(CurrentPage, PageSize);
+            await LoadNoticesApi(CurrentPage + 1, PageSize);
 
             IsMoreLoading = false;
         }
@@ -124,6 +122,8 @@ namespace ELSAZO.App.ViewModels
                 {
                     Notices.Add(Map(n));
                 }
+                // 불러온 페이지만 현재 페이지로 기록
+                CurrentPage = page;
                 return;
             }
             catch (Exception ex)

@@ -214,7 +214,7 @@ namespace ELSAZO.App.ViewModels
         private void OnVpnStatusChanged(object? sender,
             (VpnConnectionStatus status, VpnSessionContext context) state)
         {
-            if (Service == null || state.context.SubId != Service.SubId) return;
+            if (Service == null || state.context?.SubId != Service.SubId) return;
             
             if (!Application.Current.Dispatcher.CheckAccess())
             {

@@ -135,8 +135,7 @@ namespace ELSAZO.App.ViewModels
         {
             if (TotalPages < CurrentPage + 1) return;
             IsMoreLoading = true;
-            CurrentPage++;
-            await LoadServicesApi(CurrentPage, PageSize);
+            await LoadServicesApi(CurrentPage + 1, PageSize);
             IsMoreLoading = false;
         }
 
@@ -151,6 +150,8 @@ namespace ELSAZO.App.ViewModels
                 {
                     Services.Add(Map(s));
                 }
+                // 불러온 페이지만 현재 페이지로 기록
+                CurrentPage = page;
                
                 SortServicesByPriority();
             }

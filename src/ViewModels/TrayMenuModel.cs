@@ -145,7 +145,8 @@ namespace ELSAZO.App.ViewModels
             });
 
             if (Interlocked.Exchange(ref _isExiting, 1) == 1) return;
-            await VpnConnection.Instance?.DisconnectAsync();
+            if (VpnConnection.Instance != null)
+                await VpnConnection.Instance.DisconnectAsync();
             (Application.Current as App)._isExit = true;
             (Application.Current as App).TrayIcon.Visible = false;
             Application.Current.Shutdown();

@@ -48,6 +48,7 @@ namespace ELSAZO.App.Views
         }
         private void ServiceDetailView_Unloaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= ServiceDetailView_Loaded;
             Unloaded -= ServiceDetailView_Unloaded;
 
             _vm?.UnSubscribeEvents();
