@@ -6,7 +6,7 @@ namespace ELSAZO.App.Constants
         {
             public static string[] ConnectFailed = { "접속 실패", "접속에 실패했습니다." };
 
-            public static string[] ForceDisConnectFailed = { "접속 해제", "VPN 접속이 해제되었습니다." };
+            public static string[] ForceDisConnected = { "접속 해제", "VPN 접속이 해제되었습니다." };
 
             public static string[] DuplicateKey = { "단축키 설정", "접속, 해제는 동일한 단축키로\r\n설정할 수 없습니다." };
 
@@ -16,7 +16,7 @@ namespace ELSAZO.App.Constants
 
             public static string[] NetworkError = { "네트워크 오류", "현재 네트워크가 불안정하여\r\n 접속이 원할하지 않습니다." };
 
-            public static string[] DulicateConnect = { "접속방식 중복", "으로 접속중입니다.\r\n기존 접속 해제 후 새로 접속하시겠습니까?" };
+            public static string[] DuplicateConnect = { "접속방식 중복", "으로 접속중입니다.\r\n기존 접속 해제 후 새로 접속하시겠습니까?" };
         }
         public static class InitSettings
         {

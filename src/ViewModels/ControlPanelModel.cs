@@ -18,7 +18,7 @@ namespace ELSAZO.App.ViewModels
         private readonly IDialogService _dialogService;
 
         private Visibility _loginVisibility = Visibility.Collapsed;
-        public ICommand MiniMizeWindowCommand { get; }
+        public ICommand MinimizeWindowCommand { get; }
         public ICommand CloseWindowCommand { get; }
 
        
@@ -32,7 +32,7 @@ namespace ELSAZO.App.ViewModels
         {
             _dialogService = dialogService;
 
-            MiniMizeWindowCommand = new RelayCommand(_ => MiniMizeWindow());
+            MinimizeWindowCommand = new RelayCommand(_ => MinimizeWindow());
             CloseWindowCommand = new RelayCommand(_ => CloseWindow());
             LogoutCommand = new RelayCommand(async _ => await Logout());
 
@@ -46,7 +46,7 @@ namespace ELSAZO.App.ViewModels
         }
 
         #region 창 제어
-        private void MiniMizeWindow()
+        private void MinimizeWindow()
         {
             try
             {

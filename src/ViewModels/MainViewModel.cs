@@ -181,7 +181,7 @@ namespace ELSAZO.App.ViewModels
                 switch (cmd.Cmd)
                 {
                     case "access":
-                        bool isPrcs = false;
+                        bool isProcessed = false;
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             var mainWindow = Application.Current.MainWindow as MainWindow;
@@ -203,7 +203,7 @@ namespace ELSAZO.App.ViewModels
                                             vm.ConnectCommand.Execute(null);
 
                                             // process control flag
-                                            isPrcs = true;
+                                            isProcessed = true;
                                         }
                                     }
                                 }
@@ -211,7 +211,7 @@ namespace ELSAZO.App.ViewModels
                         });
 
                         // service information retrieval and connection attempt
-                        if (!isPrcs && !string.IsNullOrEmpty(cmd.SubId)) 
+                        if (!isProcessed && !string.IsNullOrEmpty(cmd.SubId)) 
                         {
                             if (!VPNProtocol.EMPTY.Equals(cmd.Protocol)) {
                                 Task.Run(async () =>

@@ -67,7 +67,7 @@ namespace ELSAZO.App.ViewModels
             ConnectedTime = "00:00:00";
 
             var s = SecureSettings.Load();
-            IsBackBtnEnabled = s.MemberType != "sub" ? Visibility.Visible : Visibility.Collapsed;
+            BackButtonVisibility = s.MemberType != "sub" ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private ServiceItemModel Map(Service s)
@@ -164,7 +164,7 @@ namespace ELSAZO.App.ViewModels
             _isConnectTry = true;
             if (VpnConnection.Instance.IsConnected &&
                 !_dialogService.ShowConfirm(VpnConnection.Instance.Session.SubId,
-                    AppConstants.PopupMessages.DulicateConnect))
+                    AppConstants.PopupMessages.DuplicateConnect))
             {
                 _isConnectTry = false;
                 return;
@@ -270,7 +270,7 @@ namespace ELSAZO.App.ViewModels
 
                 case VpnConnectionStatus.ForceDisconnected:
                     SetStatusDisconnected();
-                    _dialogService.ShowAlert(AppConstants.PopupMessages.ForceDisConnectFailed);
+                    _dialogService.ShowAlert(AppConstants.PopupMessages.ForceDisConnected);
                     break;
 
                 case VpnConnectionStatus.ServiceExpired:
@@ -386,7 +386,7 @@ namespace ELSAZO.App.ViewModels
         private string _connectStatus;
         private string _pubIp;
         private string _connectedTime;
-        private Visibility _isBackBtnEnabled;
+        private Visibility _backButtonVisibility;
         private bool _isExpired;
         private VPNProtocol _selectedProtocol = VPNProtocol.IKEV2;
         private Visibility _ipChangeVisibility = Visibility.Collapsed;
@@ -435,10 +435,10 @@ namespace ELSAZO.App.ViewModels
             set => SetProperty(ref _connectedTime, value);
         }
 
-        public Visibility IsBackBtnEnabled
+        public Visibility BackButtonVisibility
         {
-            get => _isBackBtnEnabled;
-            set => SetProperty(ref _isBackBtnEnabled, value);
+            get => _backButtonVisibility;
+            set => SetProperty(ref _backButtonVisibility, value);
         }
         public bool IsExpired
         {

@@ -68,7 +68,7 @@ namespace ELSAZO.App.Views
             e.Handled = true;
         }
 
-        private async void ScrollService_Change(object? sender, ScrollChangedEventArgs e)
+        private async void ScrollNotice_Change(object? sender, ScrollChangedEventArgs e)
         {
             // 스크롤이 바운드에 도달했는 지 검사 및 바운드(Async 실행)
             if (e.ExtentHeightChange != 0 || e.ViewportHeightChange != 0) return;

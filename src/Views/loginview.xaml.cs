@@ -37,7 +37,7 @@ namespace ELSAZO.App.Views
 
             LoginButton.Click += LoginButton_Click;
 
-            SignupLink.Click += SignupLink_MouseLeftButtonDown;
+            SignupLink.Click += SignupLink_Click;
             FindAccountLink.MouseLeftButtonDown += FindAccountLink_MouseLeftButtonDown;
 
 
@@ -45,16 +45,16 @@ namespace ELSAZO.App.Views
             PasswordBox.KeyDown += LoginView_KeyDown;
             PasswordTextBox.KeyDown += LoginView_KeyDown;
 
-            this.Loaded += LoginWindow_Loaded;
-            this.Unloaded += LoginWindow_Unloaded;
+            this.Loaded += LoginView_Loaded;
+            this.Unloaded += LoginView_Unloaded;
         }
 
-        private void LoginWindow_Loaded(object sender, RoutedEventArgs e)
+        private void LoginView_Loaded(object sender, RoutedEventArgs e)
         {
             this.Dispatcher.BeginInvoke(new Action(LoadSettings), DispatcherPriority.ApplicationIdle);
         }
 
-        private void LoginWindow_Unloaded(object sender, RoutedEventArgs e)
+        private void LoginView_Unloaded(object sender, RoutedEventArgs e)
         {
             _loginViewModel.Ui -= UiHandler;
 
@@ -64,7 +64,7 @@ namespace ELSAZO.App.Views
 
             LoginButton.Click -= LoginButton_Click;
 
-            SignupLink.Click -= SignupLink_MouseLeftButtonDown;
+            SignupLink.Click -= SignupLink_Click;
             FindAccountLink.MouseLeftButtonDown -= FindAccountLink_MouseLeftButtonDown;
 
 
@@ -73,8 +73,8 @@ namespace ELSAZO.App.Views
             PasswordTextBox.KeyDown -= LoginView_KeyDown;
 
 
-            this.Loaded -= LoginWindow_Loaded;
-            this.Unloaded -= LoginWindow_Unloaded;
+            this.Loaded -= LoginView_Loaded;
+            this.Unloaded -= LoginView_Unloaded;
 
             _loginViewModel?.Dispose();
 
@@ -221,12 +221,12 @@ namespace ELSAZO.App.Views
 
         private async void LoginButton_Click(object sender, RoutedEventArgs e)
         {
-            string UserId = UserIdBox.Text.Trim() ?? string.Empty;
-            string Password = PasswordBox.Password.Trim() ?? string.Empty;
+            string userId = UserIdBox.Text.Trim() ?? string.Empty;
+            string password = PasswordBox.Password.Trim() ?? string.Empty;
 
-            bool IsAutoLogin = AutoLoginCheck.IsChecked ?? false;
+            bool isAutoLogin = AutoLoginCheck.IsChecked ?? false;
 
-            await _loginViewModel?.Login(UserId, Password, false, IsAutoLogin);
+            await _loginViewModel?.Login(userId, password, false, isAutoLogin);
         }
 
         private void LoginView_KeyDown(object sender, KeyEventArgs e)
@@ -240,7 +240,7 @@ namespace ELSAZO.App.Views
             }
         }
 
-        private void SignupLink_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        private void SignupLink_Click(object sender, RoutedEventArgs e)
         {
             const string url = "https://member-portal.example/signup";
 

@@ -6,7 +6,7 @@ namespace ELSAZO.App.Views
 {
     public partial class TrayMenu : Window
     {
-        private readonly ViewModels.TrayMenuModel _mv;
+        private readonly ViewModels.TrayMenuModel _vm;
 
         public bool _isTrayMenuOpen = false;
 
@@ -14,9 +14,9 @@ namespace ELSAZO.App.Views
         {
             InitializeComponent();
 
-            _mv = new ViewModels.TrayMenuModel();
+            _vm = new ViewModels.TrayMenuModel();
 
-            DataContext = _mv;
+            DataContext = _vm;
 
             // 창 설정
             WindowStartupLocation = WindowStartupLocation.Manual;

@@ -15,13 +15,13 @@ namespace ELSAZO.App.Views.Fragments;
 /// </summary>
 public partial class ControlPanel : UserControl
 {
-    private ControlPanelModel _mv;
+    private ControlPanelModel _vm;
 
     public ControlPanel()
     {
         InitializeComponent();
-        _mv = new ControlPanelModel(new DialogService());
-        DataContext = _mv;
+        _vm = new ControlPanelModel(new DialogService());
+        DataContext = _vm;
     }
 
     private void DragPoint(object sender, MouseButtonEventArgs e)
