@@ -206,13 +206,11 @@ namespace ELSAZO.App
             System.Drawing.Point cursor;
             ScaleParseHelper.getMouseCursorPosition(out cursor);
 
-            var scaledPoint = cursor;
-
             // Places the menu's bottom-right corner at the cursor, shifted 10 down. With the
             // cursor at (1900, 1050) and a 200×300 menu, Left is 1700 and Top is 760.
-            _trayMenu.Left = scaledPoint.X - _trayMenu.Width;
+            _trayMenu.Left = cursor.X - _trayMenu.Width;
 
-            _trayMenu.Top = scaledPoint.Y - _trayMenu.Height + 10;
+            _trayMenu.Top = cursor.Y - _trayMenu.Height + 10;
 
             _trayMenu.Topmost = true;
             _trayMenu.Show();
@@ -362,13 +360,12 @@ namespace ELSAZO.App
 
             // The previous Topmost value is restored after activation, so a window that was pinned
             // stays pinned.
-            var mainWindow = _window as MainWindow;
-            if (mainWindow != null)
+            if (_window != null)
             {
-                bool originalTopmost = mainWindow.Topmost;
-                mainWindow.Topmost = true;
-                mainWindow.Activate();
-                mainWindow.Topmost = originalTopmost;
+                bool originalTopmost = _window.Topmost;
+                _window.Topmost = true;
+                _window.Activate();
+                _window.Topmost = originalTopmost;
             }
             // Marked handled only when a window was found; the early returns leave handled
             // unchanged.

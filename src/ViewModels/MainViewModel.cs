@@ -76,8 +76,7 @@ namespace ELSAZO.App.ViewModels
         {
             try
             {
-                Window? mainWindow = (Application.Current.MainWindow as MainWindow);
-                if (mainWindow is MainWindow window)
+                if (Application.Current.MainWindow is MainWindow window)
                 {
                     if (window.ContentArea.Content is not LoginView)
                     {

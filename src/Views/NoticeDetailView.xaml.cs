@@ -53,7 +53,7 @@ namespace ELSAZO.App.Views
 
             RichText.Document = new System.Windows.Documents.FlowDocument();
 
-            (_vm as System.IDisposable)?.Dispose();
+            _vm?.Dispose();
             DataContext = null;
             _vm = null;
         }

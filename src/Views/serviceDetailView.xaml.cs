@@ -2,7 +2,7 @@
  * Shows the service identified by subId. The constructor creates the view model and hooks Loaded
  * and Unloaded, and it logs rather than rethrows any exception raised during that setup. On load
  * the view model first subscribes its events and then loads the service. On unload it
- * unsubscribes, is disposed if it implements IDisposable, and is detached from the view.
+ * unsubscribes, is disposed and is detached from the view.
  */
 using Eonevpn.Core.Utils;
 using ELSAZO.App.Services;
@@ -52,7 +52,7 @@ namespace ELSAZO.App.Views
             Unloaded -= ServiceDetailView_Unloaded;
 
             _vm?.UnSubscribeEvents();
-            (_vm as IDisposable)?.Dispose();
+            _vm?.Dispose();
 
             DataContext = null;
             _vm = null;

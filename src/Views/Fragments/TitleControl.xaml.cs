@@ -35,13 +35,13 @@ public partial class TitleControl : UserControl
     /// </summary>
     public object TitleContent
     {
-        get { return (object)GetValue(TitleContentProperty); }
+        get { return GetValue(TitleContentProperty); }
         set { SetValue(TitleContentProperty, value); }
     }
 
     public object TotalContent
     {
-        get { return (object)GetValue(TotalContentProperty); }
+        get { return GetValue(TotalContentProperty); }
         set { SetValue(TotalContentProperty, value); }
     }
 
