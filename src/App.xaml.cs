@@ -124,7 +124,7 @@ namespace ELSAZO.App
                 {
                     Icon = new System.Drawing.Icon(Path.Combine(basePath, "Assets", "Icon.ico")),
                     Visible = true,
-                    Text = "brinobex"
+                    Text = BrandInfo.AppName
                 };
                 // Right-button presses toggle the tray menu, and a double-click restores the main
                 // window.
@@ -140,13 +140,13 @@ namespace ELSAZO.App
             //vpn 설정
             Eonevpn.Core.Security.SecureSettings.Initialize(new Eonevpn.Core.Security.SecureOptions
             {
-                BrandName = "ELSAZO",
+                BrandName = BrandInfo.BrandName,
                 HomeURL = "https://www.vpnservice.example",
                 AdmURL = "https://adm.vpnservice.example",
                 Entropy = Encoding.UTF8.GetBytes("ENTROPY_PLACEHOLDER"),
                 Scope = System.Security.Cryptography.DataProtectionScope.LocalMachine,
-                DefaultConnectSelected = "사용 안함",
-                DefaultDisConnectSelected = "사용 안함",
+                DefaultConnectSelected = SettingValue.defaultConnectSelected,
+                DefaultDisConnectSelected = SettingValue.defaultDisConnectSelected,
                 AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()
             });
 
@@ -156,14 +156,14 @@ namespace ELSAZO.App
                 "https://adm.vpnservice.example",
             };
 
-            VpnConnection.Initialize("ELSAZO");
+            VpnConnection.Initialize(BrandInfo.BrandName);
 
             //============================================================================================================
             //초기 설정
-            var setting = new SettingManager("ELSAZO");
+            var setting = new SettingManager(BrandInfo.BrandName);
             // Awaited before StartWindow, so the main window appears only after the update check
             // finishes. OnStartup is async void, so an exception here reaches no caller.
-            await setting.CheckForUpdatesAsync("Updater", 1);
+            await setting.CheckForUpdatesAsync(BrandInfo.UpdaterExeName, 1);
             //============================================================================================================
             //화면
 
@@ -171,7 +171,7 @@ namespace ELSAZO.App
 
             // Cleanup runs only after the main window is shown.
             setting.DeleteFiles(InitSettings.DeleteFiles);
-            setting.DeleteCurrentDirectoryFilesSafe("Keys");
+            setting.DeleteCurrentDirectoryFilesSafe(InitSettings.DeleteFolderName);
         }
 
 

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.ViewModels
 {
@@ -59,9 +60,9 @@ namespace ELSAZO.App.ViewModels
                 item.SrvType = ConvertUtils.ToServiceType(s.SrvType);
                 item.PayType = ConvertUtils.ToPayType(s.PayType);
                 item.PubIp = s.PubIp ?? "-";
-                item.RemainTimes = item.PayType.Equals("일반 결제")
+                item.RemainTimes = item.PayType.Equals(DisplayTexts.PayTypeNormal)
                     ? DateUtils.GetRemainTime(s.EndDate,false)
-                    : "정기 결제";
+                    : DisplayTexts.PayTypeBilling;
                 item.EndDate = DateUtils.ToFormat(s.EndDate, "yyyy-MM-dd");
     
                 if (VpnConnection.Instance.IsConnected && s.SubId.Equals(VpnConnection.Instance.Session?.SubId))
@@ -71,7 +72,7 @@ namespace ELSAZO.App.ViewModels
                 } else
                 {
                     item.IsConnected = false;
-                    if(item.SrvType.Equals("통신사 유동 아이피"))
+                    if(item.SrvType.Equals(DisplayTexts.ServiceTypeDynamic))
                     {
                         item.PubIp = "-";
                     }

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.ViewModels
 {
@@ -54,11 +55,11 @@ namespace ELSAZO.App.ViewModels
 
             _commandServer = new CommandPipeServer();
             _commandServer.Start(
-                "ELSAZOCommandPipe",
-                "brinobex",
-                "ELSAZO",
-                "access",
-                "disconnect"
+                BrandInfo.PipeName,
+                BrandInfo.AppName,
+                BrandInfo.BrandName,
+                BrandInfo.ConnectCommand,
+                BrandInfo.DisConnectCommand
             );
             _commandServer.TxtCommandReceive();
 
@@ -179,7 +180,7 @@ namespace ELSAZO.App.ViewModels
             {
                 switch (cmd.Cmd)
                 {
-                    case "access":
+                    case BrandInfo.ConnectCommand:
                         bool isProcessed = false;
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -249,7 +250,7 @@ namespace ELSAZO.App.ViewModels
                             }
                         }
                         break;
-                    case "disconnect":
+                    case BrandInfo.DisConnectCommand:
                         if (VpnConnection.Instance != null)
                             Task.Run(async () => await VpnConnection.Instance.DisconnectAsync());
                         break;

@@ -8,6 +8,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.ViewModels
 {
@@ -70,7 +71,7 @@ namespace ELSAZO.App.ViewModels
         public NoticeViewModel()
         {
             _noticeClient = new NoticeClient();
-            RefreshCommand = new RelayCommand(async _ => await LoadNotices(1, 20));
+            RefreshCommand = new RelayCommand(async _ => await LoadNotices(ViewPaging.NoticePage, ViewPaging.NoticePageSize));
         }
         #endregion
 

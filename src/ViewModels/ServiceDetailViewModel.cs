@@ -18,6 +18,7 @@ using ELSAZO.App.Utils;
 using ELSAZO.App.Views;
 using ELSAZO.App.Views.MessageBox;
 using Service = Eonevpn.Core.API.ApiModels.Service;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.ViewModels
 {
@@ -63,7 +64,7 @@ namespace ELSAZO.App.ViewModels
             ServiceApplyCommand = new RelayCommand(_ => OnServiceApply());
             _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             _timer.Tick += TimerTick;
-            ConnectStatus = "접속해제";
+            ConnectStatus = DisplayTexts.DisConnected;
             ConnectedTime = "00:00:00";
 
             var s = SecureSettings.Load();
@@ -94,11 +95,11 @@ namespace ELSAZO.App.ViewModels
                 model.SrvType = ConvertUtils.ToServiceType(s.SrvType);
                 model.PayType = ConvertUtils.ToPayType(s.PayType);
                 model.PubIp = s.PubIp ?? "-";
-                model.RemainTimes = model.PayType.Equals("일반 결제") ? DateUtils.GetRemainTime(s.EndDate) : "정기 결제";
+                model.RemainTimes = model.PayType.Equals(DisplayTexts.PayTypeNormal) ? DateUtils.GetRemainTime(s.EndDate) : DisplayTexts.PayTypeBilling;
                 model.EndDate = DateUtils.ToFormat(s.EndDate, "yyyy.MM.dd");
             }
 
-            model.SrvType = model.SrvType.Equals("이용중 서비스 없음") ? "-" : model.SrvType;
+            model.SrvType = model.SrvType.Equals(DisplayTexts.ServiceTypeEmpty) ? "-" : model.SrvType;
             return model;
         }
 
@@ -130,7 +131,7 @@ namespace ELSAZO.App.ViewModels
                 }
                 else
                 {
-                    PubIp = Service.SrvType.Equals("통신사 고정 아이피") ? Service.PubIp : "-";
+                    PubIp = Service.SrvType.Equals(DisplayTexts.ServiceTypeStatic) ? Service.PubIp : "-";
                 }
 
                 OnVpnStatusChanged(
@@ -138,12 +139,12 @@ namespace ELSAZO.App.ViewModels
                     (VpnConnection.Instance.ConnectProgress,
                         VpnConnection.Instance?.Session));
                 if (!Service.IsUsed) ConnectStatus = "-";
-                if (Service.PayType.Equals("정기 결제") && Service.SrvType.Equals("통신사 고정 아이피"))
+                if (Service.PayType.Equals(DisplayTexts.PayTypeBilling) && Service.SrvType.Equals(DisplayTexts.ServiceTypeStatic))
                     IpChangeVisibility = Visibility.Visible;
-                if (Service.PayType.Equals("일반 결제"))
+                if (Service.PayType.Equals(DisplayTexts.PayTypeNormal))
                 {
                     ServiceExtendVisibility = Visibility.Visible;
-                    if (Service.SrvType.Equals("통신사 고정 아이피"))
+                    if (Service.SrvType.Equals(DisplayTexts.ServiceTypeStatic))
                         IpChangeVisibility = Visibility.Visible;
                 }
             }
@@ -170,7 +171,7 @@ namespace ELSAZO.App.ViewModels
                 return;
             }
 
-            var srvType = "통신사 고정 아이피".Equals(Service.SrvType) ? SrvTypeCode.StaticIp : SrvTypeCode.Common;
+            var srvType = DisplayTexts.ServiceTypeStatic.Equals(Service.SrvType) ? SrvTypeCode.StaticIp : SrvTypeCode.Common;
             _connectingBox = _dialogService.ConnectingBox();
             Task.Run(async () =>
             {
@@ -284,7 +285,7 @@ namespace ELSAZO.App.ViewModels
 
         private void SetStatusConnecting(bool retry = false)
         {
-            ConnectStatus = "접속중";
+            ConnectStatus = DisplayTexts.Connecting;
             IsConnected = false;
             IsDisConnected = false;
             if (!retry)
@@ -293,12 +294,12 @@ namespace ELSAZO.App.ViewModels
                 ConnectedTime = "00:00:00";
             }
 
-            PubIp = Service.SrvType.Equals("통신사 고정 아이피") ? Service!.PubIp : "-";
+            PubIp = Service.SrvType.Equals(DisplayTexts.ServiceTypeStatic) ? Service!.PubIp : "-";
         }
 
         private void SetStatusConnected(VpnSessionContext context)
         {
-            ConnectStatus = "접속완료";
+            ConnectStatus = DisplayTexts.Connected;
             IsConnected = true;
             IsDisConnected = false;
             _startTime = VpnConnection.Instance.LastConnectTime;
@@ -309,12 +310,12 @@ namespace ELSAZO.App.ViewModels
 
         private void SetStatusDisconnected()
         {
-            ConnectStatus = "접속해제";
+            ConnectStatus = DisplayTexts.DisConnected;
             IsConnected = false;
             IsDisConnected = true;
             _timer.Stop();
             ConnectedTime = "00:00:00";
-            PubIp = Service.SrvType.Equals("통신사 고정 아이피") ? Service.PubIp : "-";
+            PubIp = Service.SrvType.Equals(DisplayTexts.ServiceTypeStatic) ? Service.PubIp : "-";
             Service.IsConnected = false;
         }
 
@@ -339,23 +340,23 @@ namespace ELSAZO.App.ViewModels
 
         private void OnIpChange()
         {
-            Process.Start(new ProcessStartInfo("https://vpnportal.example/mypage/change-ip"){UseShellExecute = true});
+            Process.Start(new ProcessStartInfo(BrandInfo.IpChangeUrl){UseShellExecute = true});
         }
 
         private void OnServiceExtend()
         {
-            var url = "https://vpnportal.example/payment/dynamic-normal";
-            if ("정기 결제".Equals(Service.PayType))
+            var url = BrandInfo.DynamicNormalServiceExtendUrl;
+            if (DisplayTexts.PayTypeBilling.Equals(Service.PayType))
             {
-                if ("통신사 고정 아이피".Equals(Service.SrvType))
-                    url = "https://vpnportal.example/payment/static-billing";
+                if (DisplayTexts.ServiceTypeStatic.Equals(Service.SrvType))
+                    url = BrandInfo.StaticBillingServiceExtendUrl;
                 else
-                    url = "https://vpnportal.example/payment/dynamic-billing"; 
+                    url = BrandInfo.DynamicBillingServiceExtendUrl; 
             }
             else
             {
-                if ("통신사 고정 아이피".Equals(Service.SrvType))
-                    url = "https://vpnportal.example/payment/static-normal"; 
+                if (DisplayTexts.ServiceTypeStatic.Equals(Service.SrvType))
+                    url = BrandInfo.StaticNormalServiceExtendUrl; 
             }
             
             Process.Start(new ProcessStartInfo(url){UseShellExecute = true});
@@ -363,7 +364,7 @@ namespace ELSAZO.App.ViewModels
 
         private void OnServiceApply()
         {
-            Process.Start(new ProcessStartInfo("https://vpnportal.example"){UseShellExecute = true});
+            Process.Start(new ProcessStartInfo(BrandInfo.HomeURL){UseShellExecute = true});
         }
 
         private void OnCommonConnect()

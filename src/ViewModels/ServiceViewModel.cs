@@ -9,6 +9,7 @@ using Eonevpn.Core.Services;
 using Eonevpn.Core.Utils;
 using ELSAZO.App.Utils;
 using Service = Eonevpn.Core.API.ApiModels.Service;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.ViewModels
 {
@@ -22,7 +23,7 @@ namespace ELSAZO.App.ViewModels
         public ServiceViewModel()
         {
             _serviceClient = new ServiceClient();
-            RefreshCommand = new RelayCommand(async _ => { await LoadServices(1,20);});
+            RefreshCommand = new RelayCommand(async _ => { await LoadServices(ViewPaging.ServicePage, ViewPaging.ServicePageSize);});
         }
         #region Property
 
@@ -93,7 +94,7 @@ namespace ELSAZO.App.ViewModels
                 model.SrvType = ConvertUtils.ToServiceType(s.SrvType);
                 model.PayType = ConvertUtils.ToPayType(s.PayType);
                 model.PubIp = s.PubIp ?? "-";
-                model.RemainTimes = model.PayType.Equals("일반 결제") ? DateUtils.GetRemainTime(s.EndDate, false) : "정기 결제";
+                model.RemainTimes = model.PayType.Equals(DisplayTexts.PayTypeNormal) ? DateUtils.GetRemainTime(s.EndDate, false) : DisplayTexts.PayTypeBilling;
                 model.EndDate = DateUtils.ToFormat(s.EndDate, "yyyy-MM-dd");
                 //VPN 연결 중 인 서비스
                 if (VpnConnection.Instance.IsConnected)
@@ -106,14 +107,14 @@ namespace ELSAZO.App.ViewModels
                     else
                     {
                         model.IsConnected = false;
-                        if (model.SrvType.Equals("통신사 유동 아이피")) 
+                        if (model.SrvType.Equals(DisplayTexts.ServiceTypeDynamic)) 
                             model.PubIp = "-";
                     }
                 }
                 else
                 {
                     model.IsConnected = false;
-                    if (model.SrvType.Equals("통신사 유동 아이피")) 
+                    if (model.SrvType.Equals(DisplayTexts.ServiceTypeDynamic)) 
                         model.PubIp = "-";
                 }
             }

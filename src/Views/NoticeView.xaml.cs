@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ELSAZO.App.Views;
+using static ELSAZO.App.Constants.AppConstants;
 
 namespace ELSAZO.App.Views
 {
@@ -32,7 +33,7 @@ namespace ELSAZO.App.Views
         private async void NoticeView_Loaded(object sender, RoutedEventArgs e)
         {
             // UI가 로드된 후 초기 데이터 로드
-            await _noticeViewModel.LoadNotices(1, 20);
+            await _noticeViewModel.LoadNotices(ViewPaging.NoticePage, ViewPaging.NoticePageSize);
         }
 
         private void NoticeView_Unloaded(object sender, RoutedEventArgs e)

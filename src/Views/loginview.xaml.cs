@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using ELSAZO.App.Constants;
 using ELSAZO.App.ViewModels;
 using Eonevpn.Core.Security;
 using Eonevpn.Core.UiActions;
@@ -155,7 +156,7 @@ namespace ELSAZO.App.Views
                             UserIdBox.Focus();
                         }
 
-                        ErrorMessageBlock.Text = "아이디 / 비밀번호가 일치하지 않습니다.";
+                        ErrorMessageBlock.Text = Messages.Login.LoginFailed;
                         ErrorMessageBlock.Visibility = Visibility.Visible;
                         break;
                     case LoginEvents.Unauthorized:
@@ -172,11 +173,11 @@ namespace ELSAZO.App.Views
                             PasswordTextBox.Focus();
                         }
 
-                        ErrorMessageBlock.Text = "아이디 / 비밀번호가 일치하지 않습니다.";
+                        ErrorMessageBlock.Text = Messages.Login.LoginFailed;
                         ErrorMessageBlock.Visibility = Visibility.Visible;
                         break;
                     case LoginEvents.Exception:
-                        ErrorMessageBlock.Text = "네트워크 통신이 원활하지 않습니다.\n잠시 후 다시 시도해주세요.";
+                        ErrorMessageBlock.Text = Messages.Login.ServerError;
                         ErrorMessageBlock.Visibility = Visibility.Visible;
                         break;
                 }
